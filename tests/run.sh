@@ -34,5 +34,9 @@ check "proxy rebuilt" '[ "$(load | tail -1)" = "Draw Citybord_V2020 9f1b528e95f1
 fresh; echo broken >"$dir/ProxyDllTemplate.tpl"
 check "broken template fails" '! load && grep -q "Failed to compile assembly from source!" "$dir/err"'
 
+# (e) an existing proxy is used when no template is beside the host
+fresh; load >/dev/null; rm "$dir/ProxyDllTemplate.tpl"
+check "proxy used without template" '[ "$(load)" = "$out" ]'
+
 echo "$passed passed, $failed failed"
 [ "$failed" = 0 ]

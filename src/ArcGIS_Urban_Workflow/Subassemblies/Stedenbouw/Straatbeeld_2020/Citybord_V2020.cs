@@ -32,8 +32,6 @@ namespace Subassembly
 				if (ProxyDLLFileLastWriteTime < ProxyFileTemplateLastWriteTime)
 					needRecompile = true;
 			}
-			else
-				return;
 
 			if (needRecompile)
 			{
