@@ -40,10 +40,7 @@ namespace Subassembly
 				sourceCodes = sourceCodes.Replace("%XamlFileName_Proxy%", "9f1b528e95f14363be05527a558de595");
 				sourceCodes = sourceCodes.Replace("%Version_Proxy%", "13.2.1758.0");
 
-				string fileName1 = "System.Windows.Forms.dll";
-				string fileName2 = "Microsoft.CSharp.dll";
-				string fileName3 = "System.dll";
-				string[] referencedAssemblies = {fileName1, fileName2, fileName3};
+				string[] referencedAssemblies = {"System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll"};
 
 				if (File.Exists(proxyDLLFile))
 					File.Delete(proxyDLLFile);
